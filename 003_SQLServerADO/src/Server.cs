@@ -107,7 +107,7 @@ namespace SQLServerADO
                 // the returned DataTable stays usable after the connection is closed.
                 DataTable table = connection.GetSchema("Databases");
                 this.DisConnect();
-                IDatabase database;
+                Database database;
 
                 // Empty or null DbName lists every database on the server; otherwise the list
                 // holds at most the rows whose name equals DbName.
