@@ -26,6 +26,18 @@ namespace Tests
         {
             IDatabase database = Stand.Database();
             Assert.InRange(DateTime.Parse(database.CreateDate), DateTime.Now.AddMinutes(-5), DateTime.Now);
+            Assert.Equal(database.CreateDate, Stand.Server(database.Name).Databases.Single().CreateDate);
+        }
+
+        [Fact]
+        public void SecondReadListsEachItemOnce()
+        {
+            IDatabase database = Stand.Database(Goods, "create view v as select name from goods", "create procedure p as select 1");
+            Assert.Equal(database.Tables.Count, database.Tables.Count);
+            Assert.Equal(database.Views.Count, database.Views.Count);
+            Assert.Equal(database.StoredProcedures.Count, database.StoredProcedures.Count);
+            ITable table = database.Tables.Single();
+            Assert.Equal(table.Columns.Count, table.Columns.Count);
         }
 
         [Fact]

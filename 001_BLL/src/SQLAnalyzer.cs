@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Data;
-using SQLServerDAL;
+using System.Data.SqlClient;
 
 namespace BLL
 {
@@ -47,7 +47,15 @@ namespace BLL
             {                
                 Stopwatch watch = new Stopwatch();
                 watch.Start();
-                n = DbHelperSQL.ExecuteSql(connstr,sql);
+                using (SqlConnection conn = new SqlConnection(connstr))
+                {
+                    conn.Open();
+                    SqlDataReader reader = new SqlCommand(sql, conn).ExecuteReader();
+                    resultDT = new DataTable();
+                    resultDT.Load(reader);
+                    reader.Close();
+                    n = reader.RecordsAffected;
+                }
                 watch.Stop();
                 m_ElapsedTime = watch.ElapsedMilliseconds;
                 canExec = true;
@@ -59,14 +67,11 @@ namespace BLL
                 this.canExec = false;
                 this.errMessage = ex.Message;
             }
-            // The statement runs a second time here through Query, so side effects of a modifying
-            // statement happen twice; the timing covers only the first run.
             if (canExec)
             {
-                resultDT = DbHelperSQL.Query(connstr, sql);
                 // A statement that returns rows reports the row count of that table; otherwise the
-                // count returned by ExecuteSql is used.
-                if (resultDT.Rows.Count > 0)
+                // count of rows affected is used.
+                if (resultDT.Columns.Count > 0)
                 {
                     resultInfo = "(影响行数为" + resultDT.Rows.Count.ToString() + "行)" + "\r\n用时" + m_ElapsedTime+"毫秒";
                 }

@@ -180,6 +180,7 @@ namespace SQLServerADO
                 }
 
                 //添加查询出来的结果集
+                m_Tables.Clear();
                 DataRow newrow;
                 //循环取出表
                 foreach (DataRow row in dt.Select())
@@ -239,6 +240,7 @@ select   a.name,a.create_date, c.definition
                     }
                 }
 
+                m_Views.Clear();
                 foreach (DataRow row in dtView.Select())
                 {
                     View _view = new View();
@@ -283,6 +285,7 @@ select   a.name,a.create_date, c.definition
                     }
                 }
 
+                m_StoredProcedures.Clear();
                 foreach (DataRow row in dtSp.Select())
                 {
                     StoredProcedure _storedProcedure = new StoredProcedure();

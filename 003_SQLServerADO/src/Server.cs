@@ -132,10 +132,9 @@ namespace SQLServerADO
                         // only in case adds nothing and the list comes back empty.
                         if (rowDatabase["database_name"].ToString() == m_DbName)
                         {
-                            // Unlike the unfiltered branch, CreateDate is not set here, so a
-                            // filtered result carries no creation date.
                             database = new Database();
                             database.Name = rowDatabase["database_name"].ToString();
+                            database.CreateDate = rowDatabase["create_date"].ToString();
                             database.ServerName = m_ServerName;
                             database.UserID = m_UserID;
                             database.Password = m_Password;

@@ -104,6 +104,7 @@ namespace SQLServerADO
             {
                 DataRow Trow;
                 Column _Column;
+                m_Columns.Clear();
                 foreach (DataRow row in m_TableInfo.Select())
                 {
                     Trow = row;
