@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using IServer;
@@ -11,7 +12,7 @@ namespace Tests
     /// </summary>
     public class AdoTests
     {
-        const string Goods = "CREATE TABLE [goods]([id] [int] IDENTITY(1,1) NOT NULL PRIMARY KEY, [name] [varchar](50) NOT NULL, [price] [float] NULL DEFAULT (0))";
+        internal const string Goods = "CREATE TABLE [goods]([id] [int] IDENTITY(1,1) NOT NULL PRIMARY KEY, [name] [varchar](50) NOT NULL, [price] [float] NULL DEFAULT (0))";
 
         [Fact]
         public void WrongPasswordFailsToConnect()
@@ -43,7 +44,11 @@ namespace Tests
         [Fact]
         public void TableColumnsCarryIdentityKeyNullsDefaultAndLength()
         {
-            var columns = Stand.Database(Goods).Tables.Single().Columns;
+            AssertGoodsColumns(Stand.Database(Goods).Tables.Single().Columns);
+        }
+
+        internal static void AssertGoodsColumns(List<IColumn> columns)
+        {
             Assert.Equal(new[] { "id", "name", "price" }, columns.Select(c => c.Name));
             Assert.Equal(new[] { "int", "varchar", "float" }, columns.Select(c => c.DataType));
             Assert.Equal(new[] { "√", "", "" }, columns.Select(c => c.Identity));
