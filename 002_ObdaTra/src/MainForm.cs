@@ -48,11 +48,11 @@ namespace ObdaTra
                     tvServers.SelectedNode = e.Node;
             };
             ContextMenuStrip mnuTable = new ContextMenuStrip();
-            mnuTable.Items.Add("数据", null, delegate { Try(delegate { dgvResult.DataSource = SelectedTable().UserData(); }); });
-            mnuTable.Items.Add("SELECT脚本", null, delegate { txtSql.Text = SelectedTable().SelectSql(); });
-            mnuTable.Items.Add("UPDATE脚本", null, delegate { txtSql.Text = SelectedTable().UpdateSql(); });
-            mnuTable.Items.Add("CREATE脚本", null, delegate { txtSql.Text = SelectedTable().CreateSql(); });
-            mnuTable.Items.Add("删除表", null, delegate { Try(DropTable); });
+            AddMenuItem(mnuTable, "数据", delegate { dgvResult.DataSource = SelectedTable().UserData(); });
+            AddMenuItem(mnuTable, "SELECT脚本", delegate { txtSql.Text = SelectedTable().SelectSql(); });
+            AddMenuItem(mnuTable, "UPDATE脚本", delegate { txtSql.Text = SelectedTable().UpdateSql(); });
+            AddMenuItem(mnuTable, "CREATE脚本", delegate { txtSql.Text = SelectedTable().CreateSql(); });
+            AddMenuItem(mnuTable, "删除表", DropTable);
             mnuTable.Opening += delegate(object sender, System.ComponentModel.CancelEventArgs e) { e.Cancel = SelectedTable() == null; };
             tvServers.ContextMenuStrip = mnuTable;
 
@@ -102,6 +102,11 @@ namespace ObdaTra
             button.Text = caption;
             button.Click += delegate { click(); };
             parent.Controls.Add(button);
+        }
+
+        static void AddMenuItem(ContextMenuStrip menu, string caption, Action click)
+        {
+            menu.Items.Add(caption, null, delegate { Try(click); });
         }
 
         /// <summary>

@@ -11,19 +11,19 @@ namespace SQLDMO
 {
     public enum SQLDMO_OBJECT_TYPE
     {
-        SQLDMOObj_UserTable = 8
+        SQLDMOObj_UserTable
     }
 
     public class SQLServer
     {
         string m_ConnectionString;
 
-        public void Connect(string ServerName, string Login, string Password)
+        public void Connect(string serverName, string login, string password)
         {
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
-            builder.DataSource = ServerName;
-            builder.UserID = Login;
-            builder.Password = Password;
+            builder.DataSource = serverName;
+            builder.UserID = login;
+            builder.Password = password;
             using (SqlConnection connection = new SqlConnection(builder.ConnectionString))
             {
                 connection.Open();

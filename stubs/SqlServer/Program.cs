@@ -289,30 +289,17 @@ create temp view sys_all_sql_modules as select id object_id, text definition fro
             Execute((string)values[0].Value, values.Skip(2));
         }
 
-        static object ReadValue(BinaryReader r)
+        /// <summary>
+        /// Reads one parameter value; the callers here send nvarchar(4000) or shorter.
+        /// </summary>
+        static string ReadValue(BinaryReader r)
         {
             byte type = r.ReadByte();
-            if (type == 0x26)
-            {
-                r.ReadByte();
-                int n = r.ReadByte();
-                return n == 0 ? null : n == 8 ? r.ReadInt64() : n == 4 ? r.ReadInt32() : n == 2 ? r.ReadInt16() : (object)r.ReadByte();
-            }
-            if (type != 0xE7 && type != 0xEF)
-                throw new NotSupportedException("Parameter type 0x" + type.ToString("X2") + " is not supported here.");
-            ushort max = r.ReadUInt16();
+            if ((type != 0xE7 && type != 0xEF) || r.ReadUInt16() == 0xFFFF)
+                throw new NotSupportedException("Only nvarchar parameters up to 4000 characters are supported here.");
             r.ReadBytes(5);
-            if (max != 0xFFFF)
-            {
-                ushort length = r.ReadUInt16();
-                return length == 0xFFFF ? null : Encoding.Unicode.GetString(r.ReadBytes(length));
-            }
-            if (r.ReadUInt64() == ulong.MaxValue)
-                return null;
-            MemoryStream text = new MemoryStream();
-            for (int chunk; (chunk = r.ReadInt32()) != 0;)
-                text.Write(r.ReadBytes(chunk));
-            return Encoding.Unicode.GetString(text.ToArray());
+            ushort length = r.ReadUInt16();
+            return length == 0xFFFF ? null : Encoding.Unicode.GetString(r.ReadBytes(length));
         }
 
         static string Unquote(string name)
