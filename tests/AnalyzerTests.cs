@@ -11,7 +11,7 @@ namespace Tests
         [Fact]
         public void EachStatementRunsOnceAndReportsItsRows()
         {
-            string connect = Stand.ConnectString(Stand.Database().Name);
+            string connect = Stand.Database().ConnectString;
             SQLAnalyzer analyzer = new SQLAnalyzer();
             analyzer.AnalyzSql(connect, "create table t (n int)");
             Assert.True(analyzer.CanExec);
@@ -26,7 +26,7 @@ namespace Tests
         public void BadSqlIsReportedNotThrown()
         {
             SQLAnalyzer analyzer = new SQLAnalyzer();
-            analyzer.AnalyzSql(Stand.ConnectString("master"), "select * from nosuchtable");
+            analyzer.AnalyzSql(Stand.Database().ConnectString, "select * from nosuchtable");
             Assert.False(analyzer.CanExec);
             Assert.Contains("nosuchtable", analyzer.ErrMessage);
         }
