@@ -15,9 +15,13 @@ namespace Tests
             Assert.Empty(ServerListXML.GetServerList());
             ServerListXML.DeleteServer("none");
             Assert.False(File.Exists(path));
+            File.WriteAllText(path, "<Servers><Server><Name>s</Name><UserID>u</UserID><Password>pw0</Password><DbName/><GUID>g</GUID></Server></Servers>");
+            Assert.Equal("pw0", Assert.Single(ServerListXML.GetServerList()).Password);
+            File.Delete(path);
 
             ServerListXML.AddServer("127.0.0.1,1433", "sa", "pw1", "shop", "guid-1");
             ServerListXML.AddServer("127.0.0.1,1434", "user", "pw2", "", "guid-2");
+            Assert.DoesNotContain("pw1", File.ReadAllText(path));
             var servers = ServerListXML.GetServerList();
             Assert.Equal(2, servers.Count);
             Assert.Equal(new[] { "127.0.0.1,1433", "sa", "pw1", "shop", "guid-1" },

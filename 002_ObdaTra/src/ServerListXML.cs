@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml;
 using System.Windows.Forms;
 using System.IO;
@@ -50,7 +53,8 @@ namespace ObdaTra
             XmlNode xUserID = doc.CreateElement("UserID");
             xUserID.InnerText = userID;
             XmlNode xPassword = doc.CreateElement("Password");
-            xPassword.InnerText = password;
+            // The password is kept encrypted for the current user (DPAPI), never in clear text.
+            xPassword.InnerText = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
             XmlNode xDBName = doc.CreateElement("DbName");
             xDBName.InnerText = dbName;
             XmlNode xGUID = doc.CreateElement("GUID");
@@ -95,6 +99,14 @@ namespace ObdaTra
                     si.ServerName = xBServer.ChildNodes[0].InnerText;
                     si.UserID = xBServer.ChildNodes[1].InnerText;
                     si.Password = xBServer.ChildNodes[2].InnerText;
+                    try
+                    {
+                        si.Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(si.Password), null, DataProtectionScope.CurrentUser));
+                    }
+                    // A clear-text password from an older list, or one protected for another
+                    // user, is kept as written.
+                    catch (FormatException) { }
+                    catch (CryptographicException) { }
                     si.DbName = xBServer.ChildNodes[3].InnerText;
                     si.GUID = xBServer.ChildNodes[4].InnerText;
                     lstServerList.Add(si);
