@@ -80,12 +80,14 @@ namespace Tests
         {
             ITable table = Stand.Database(Goods).Tables.Single();
             Assert.Equal("Select [id],[name],[price] From goods", table.SelectSql());
-            Assert.StartsWith("Update goods set \r\nid = txt_id,\r\nname = txt_name,\r\nprice = txt_price,", table.UpdateSql());
+            Assert.Equal("Update goods set \r\nid = txt_id,\r\nname = txt_name,\r\nprice = txt_price\r\n where your condition", table.UpdateSql());
             string create = table.CreateSql();
             Assert.Contains("[id] [int] IDENTITY(1,1) NOT NULL,", create);
             Assert.Contains("[name] [varchar](50) COLLATE Chinese_PRC_CI_AS NOT NULL,", create);
             Assert.Contains("[price] [float] NULL,", create);
             Assert.Contains("CONSTRAINT [PK_goods] PRIMARY KEY CLUSTERED \r\n(\r\n[id] ASC\r\n)", create);
+            create = Stand.Database("create table item (code char(3) not null primary key, title nvarchar(20) null, price decimal(9,2) null)").Tables.Single().CreateSql();
+            Assert.Contains("[code] [char](3) NOT NULL,\r\n     [title] [nvarchar](20) NULL,\r\n     [price] [decimal](9,2) NULL,", create);
         }
 
         [Fact]

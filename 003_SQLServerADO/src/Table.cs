@@ -155,6 +155,8 @@ namespace SQLServerADO
             {
                 sql_update.Append(row["字段名"].ToString() + " = txt_" + row["字段名"].ToString() + ",\r\n");
             }
+            // The last assignment keeps no comma before the where clause.
+            sql_update.Remove(sql_update.Length - 3, 1);
             sql_update.Append(" where your condition");
             return sql_update.ToString();
         }
@@ -195,16 +197,20 @@ namespace SQLServerADO
                     else
                         _null = "NOT NULL";
 
-                    // Only varchar gets a length and the fixed collation; every other type is
-                    // written without a size. The length is the PRECISION value, so 50 gives
-                    // varchar(50).
+                    // Only varchar gets the fixed collation. The length is the PRECISION value, so
+                    // 50 gives varchar(50); decimal and numeric also get their scale.
+                    string size = "";
+                    if (row["类型"].ToString() == "decimal" || row["类型"].ToString() == "numeric")
+                        size = "(" + row["长度"].ToString() + "," + row["小数位数"].ToString() + ")";
+                    else if (row["类型"].ToString().EndsWith("char") || row["类型"].ToString().EndsWith("binary"))
+                        size = "(" + row["长度"].ToString() + ")";
                     if (row["类型"].ToString() == "varchar")
                     {
                         sql_create.Append("     [" + row["字段名"].ToString() + "] [varchar](" + row["长度"].ToString() + ") COLLATE Chinese_PRC_CI_AS " + _null + ",\r\n");
                     }
                     else
                     {
-                        sql_create.Append("     [" + row["字段名"].ToString() + "] [" + row["类型"].ToString() + "] " + _null + ",\r\n");
+                        sql_create.Append("     [" + row["字段名"].ToString() + "] [" + row["类型"].ToString() + "]" + size + " " + _null + ",\r\n");
                     }
                 }
 
