@@ -105,8 +105,15 @@ namespace SQLServerADO
                 this.Connect();
                 // GetSchema needs an open connection, so it runs between Connect and DisConnect;
                 // the returned DataTable stays usable after the connection is closed.
-                DataTable table = connection.GetSchema("Databases");
-                this.DisConnect();
+                DataTable table;
+                try
+                {
+                    table = connection.GetSchema("Databases");
+                }
+                finally
+                {
+                    this.DisConnect();
+                }
                 Database database;
 
                 // Empty or null DbName lists every database on the server; otherwise the list
