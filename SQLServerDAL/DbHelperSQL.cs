@@ -32,5 +32,23 @@ namespace SQLServerDAL
             }
             return dt;
         }
+
+        /// <summary>
+        /// 执行SQL语句一次，返回其结果集（没有则为空表）和影响的行数。
+        /// </summary>
+        public static DataTable Query(string connectionString, string sql, out int recordsAffected)
+        {
+            DataTable dt = new DataTable();
+            using (SqlConnection connection = new SqlConnection(connectionString))
+            {
+                connection.Open();
+                using (SqlDataReader reader = new SqlCommand(sql, connection).ExecuteReader())
+                {
+                    dt.Load(reader);
+                    recordsAffected = reader.RecordsAffected;
+                }
+            }
+            return dt;
+        }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Data;
-using System.Data.SqlClient;
+using SQLServerDAL;
 
 namespace BLL
 {
@@ -47,15 +47,7 @@ namespace BLL
             {                
                 Stopwatch watch = new Stopwatch();
                 watch.Start();
-                using (SqlConnection conn = new SqlConnection(connstr))
-                {
-                    conn.Open();
-                    SqlDataReader reader = new SqlCommand(sql, conn).ExecuteReader();
-                    resultDT = new DataTable();
-                    resultDT.Load(reader);
-                    reader.Close();
-                    n = reader.RecordsAffected;
-                }
+                resultDT = DbHelperSQL.Query(connstr, sql, out n);
                 watch.Stop();
                 m_ElapsedTime = watch.ElapsedMilliseconds;
                 canExec = true;
