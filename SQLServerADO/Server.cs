@@ -8,7 +8,6 @@ using IServer;
 namespace SQLServerADO
 {
     /// <summary>
-    /// 非内置功能描述：实现单个数据库基本信息的显示服务。
     /// 实现单个数据库或多个数据库基本信息的显示服务，包括数据库名称、创建日期。
     /// </summary>
     public class Server : IServer.IServer
@@ -49,7 +48,7 @@ namespace SQLServerADO
         #region 属性
 
         /// <summary>
-        /// 【可选功能】：自动生成GUID（主键）（ 获取 , 设置 ）
+        /// 自动生成GUID（主键）（ 获取 , 设置 ）
         /// </summary>
         public string GUID
         {
@@ -58,7 +57,7 @@ namespace SQLServerADO
         }
 
         /// <summary>
-        /// 【可选功能】：服务器名称（ 获取 , 设置 ）
+        /// 服务器名称（ 获取 , 设置 ）
         /// </summary>
         public string ServerName
         {
@@ -67,7 +66,7 @@ namespace SQLServerADO
         }
 
         /// <summary>
-        /// 【可选功能】：登陆数据库系统的账户（ 获取 , 设置 ）
+        /// 登陆数据库系统的账户（ 获取 , 设置 ）
         /// </summary>
         public string UserID
         {
@@ -76,7 +75,7 @@ namespace SQLServerADO
         }
 
         /// <summary>
-        /// 【可选功能】：数据库系统对应账户的密码（ 获取 , 设置 ）
+        /// 数据库系统对应账户的密码（ 获取 , 设置 ）
         /// </summary>
         public string Password
         {
@@ -91,7 +90,7 @@ namespace SQLServerADO
         }
 
         /// <summary>
-        /// 【必选功能】：一个数据实例数据库列表（ 获取 ）
+        /// 一个数据实例数据库列表（ 获取 ）
         /// 返回由可访问 SQL Server 实例上所有数据库的相关信息组成的只读 System.Collections.Generic.List&lt;IDatabase&gt;
         /// </summary>
         public System.Collections.Generic.List<IDatabase> Databases
@@ -187,10 +186,9 @@ namespace SQLServerADO
                 builder.MaxPoolSize = 300;
                 builder.MinPoolSize = 0;
                 builder.LoadBalanceTimeout = 300;
-                string strConn = builder.ConnectionString;
                 // A new SqlConnection replaces the field on every call; the previous one is not
                 // closed here, so pair each Connect with DisConnect.
-                connection = new SqlConnection(strConn);
+                connection = new SqlConnection(builder.ConnectionString);
                 if (connection.State != ConnectionState.Open)
                     connection.Open();
 
