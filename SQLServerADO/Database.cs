@@ -58,8 +58,7 @@ namespace SQLServerADO
         {
             get
             {
-                string ConnString = "Server=" + m_ServerName + ";User id=" + m_UserID + ";Pwd=" + m_Password + ";Database=" + m_Name;
-                return ConnString;
+                return "Server=" + m_ServerName + ";User id=" + m_UserID + ";Pwd=" + m_Password + ";Database=" + m_Name;
             }
         }
 
@@ -98,7 +97,7 @@ namespace SQLServerADO
             {
                 // The same string, with its pooling options, is rebuilt in Views and
                 // StoredProcedures.
-                string tableSourceConnectionString = "Server=" + m_ServerName + ";User id=" + m_UserID + ";Pwd=" + m_Password + ";Database=" + m_Name + "; Enlist=true;Pooling=true;Max Pool Size=300;Min Pool Size=0;Connection Lifetime=300";
+                string connectionString = "Server=" + m_ServerName + ";User id=" + m_UserID + ";Pwd=" + m_Password + ";Database=" + m_Name + "; Enlist=true;Pooling=true;Max Pool Size=300;Min Pool Size=0;Connection Lifetime=300";
                 string sql, sqlTable;
                 DataTable dtTable;
                 DataTable dt;
@@ -144,7 +143,7 @@ namespace SQLServerADO
   order   by   object_name(a.id),a.colorder ";
 
                 dtTable = new DataTable();
-                using (SqlConnection objConn = new SqlConnection(tableSourceConnectionString))
+                using (SqlConnection objConn = new SqlConnection(connectionString))
                 {
                     try
                     {
@@ -165,7 +164,7 @@ namespace SQLServerADO
                 sqlTable = "use " + QuoteName(m_Name) + " select name,crdate from sysobjects  where xtype='U' and name<>'dtproperties'  group by name,crdate ";
 
                 dt = new DataTable();
-                using (SqlConnection objConn = new SqlConnection(tableSourceConnectionString))
+                using (SqlConnection objConn = new SqlConnection(connectionString))
                 {
                     try
                     {
@@ -181,22 +180,20 @@ namespace SQLServerADO
 
                 //添加查询出来的结果集
                 m_Tables.Clear();
-                DataRow newrow;
                 //循环取出表
                 foreach (DataRow row in dt.Select())
                 {
-                    newrow = row;
                     Table _table = new Table();
-                    _table.Name = newrow["name"].ToString();
+                    _table.Name = row["name"].ToString();
                     // Owner is fixed to "dbo"; the schema is not read from the catalog.
                     _table.Owner = "dbo";
-                    _table.CreateDate = newrow["crdate"].ToString();
+                    _table.CreateDate = row["crdate"].ToString();
                     // Clone copies the schema without rows, so each table gets its own DataTable
                     // with the same aliases before its rows are imported.
                     _table.TableInfo = dtTable.Clone();
                     _table.Parent = this;
                     //查询该表的列信息
-                    foreach (DataRow r in dtTable.Select("表名='" + newrow["name"].ToString().Replace("'", "''") + "'"))
+                    foreach (DataRow r in dtTable.Select("表名='" + row["name"].ToString().Replace("'", "''") + "'"))
                     {
                         // Rows come from a DataTable.Select filter in which single quotes are
                         // doubled, so a table named O'Brien gives the filter 表名='O''Brien'.
@@ -213,7 +210,7 @@ namespace SQLServerADO
         {
             get
             { 
-                string webConfigConnection = "Server=" + m_ServerName + ";User id=" + m_UserID + ";Pwd=" + m_Password + ";Database=" + m_Name + "; Enlist=true;Pooling=true;Max Pool Size=300;Min Pool Size=0;Connection Lifetime=300";
+                string connectionString = "Server=" + m_ServerName + ";User id=" + m_UserID + ";Pwd=" + m_Password + ";Database=" + m_Name + "; Enlist=true;Pooling=true;Max Pool Size=300;Min Pool Size=0;Connection Lifetime=300";
 
                 // Joining sys.objects keeps only user views, since system views are not in
                 // sys.objects. c.definition supplies the view text.
@@ -225,7 +222,7 @@ select   a.name,a.create_date, c.definition
   order   by   a.name";
                 DataTable dtView = new DataTable();
 
-                using (SqlConnection objConn = new SqlConnection(webConfigConnection))
+                using (SqlConnection objConn = new SqlConnection(connectionString))
                 {
                     try
                     {
@@ -259,7 +256,7 @@ select   a.name,a.create_date, c.definition
             get
             {
                 // Create connection string
-                string webConfigConnection = "Server=" + m_ServerName + ";User id=" + m_UserID + ";Pwd=" + m_Password + ";Database=" + m_Name 
+                string connectionString = "Server=" + m_ServerName + ";User id=" + m_UserID + ";Pwd=" + m_Password + ";Database=" + m_Name 
                     + "; Enlist=true;Pooling=true;Max Pool Size=300;Min Pool Size=0;Connection Lifetime=300";
 
                 // Create StoreProcedure DataTable
@@ -271,7 +268,7 @@ select   a.name,a.create_date, c.definition
   on   a.object_id=b.object_id   
   where   a.type='P'   
   order   by   a.name";
-                using (SqlConnection objConn = new SqlConnection(webConfigConnection))
+                using (SqlConnection objConn = new SqlConnection(connectionString))
                 {
                     try
                     {

@@ -37,7 +37,7 @@ namespace SQLServerADO
         {
             get
             {
-                return m_TableInfo; ;
+                return m_TableInfo;
             }
             set
             {
@@ -102,20 +102,18 @@ namespace SQLServerADO
         {
             get
             {
-                DataRow Trow;
                 Column _Column;
                 m_Columns.Clear();
                 foreach (DataRow row in m_TableInfo.Select())
                 {
-                    Trow = row;
                     _Column = new Column();
-                    _Column.Name = Trow["字段名"].ToString();
-                    _Column.DataType = Trow["类型"].ToString();
-                    _Column.Identity = Trow["标识"].ToString();
-                    _Column.InPrimaryKey = Trow["主键"].ToString();
-                    _Column.Length = (int)Trow["长度"];
-                    _Column.AllowNulls = Trow["允许空"].ToString();
-                    _Column.Default = Trow["默认值"].ToString();
+                    _Column.Name = row["字段名"].ToString();
+                    _Column.DataType = row["类型"].ToString();
+                    _Column.Identity = row["标识"].ToString();
+                    _Column.InPrimaryKey = row["主键"].ToString();
+                    _Column.Length = (int)row["长度"];
+                    _Column.AllowNulls = row["允许空"].ToString();
+                    _Column.Default = row["默认值"].ToString();
                     m_Columns.Add(_Column);
                 }
                 return m_Columns;
@@ -164,7 +162,7 @@ namespace SQLServerADO
         public string CreateSql()
         {
             StringBuilder sql = new StringBuilder();
-            string exp = "";
+            string keyColumns = "";
             StringBuilder sql_create = new StringBuilder();
             // GO is a batch separator read by SSMS and sqlcmd, not by the server, so this script
             // cannot be sent through SqlCommand as one batch.
@@ -216,18 +214,18 @@ namespace SQLServerADO
 
                 // Key columns are collected in column order, each ASC with a trailing comma.
                 if (row["主键"].ToString() == "√")
-                    exp = exp + "[" + row["字段名"].ToString() + "] ASC,";
+                    keyColumns = keyColumns + "[" + row["字段名"].ToString() + "] ASC,";
             }
 
             //主键
-            if (!string.IsNullOrEmpty(exp))
+            if (!string.IsNullOrEmpty(keyColumns))
             {
                 // The constraint follows the last column line, whose trailing comma separates
-                // them. The last comma of exp is cut, so "[Id] ASC,[Code] ASC," is written as
+                // them. The last comma of keyColumns is cut, so "[Id] ASC,[Code] ASC," is written as
                 // "[Id] ASC,[Code] ASC".
                 sql.Append("CONSTRAINT [PK_" + m_Name + "] PRIMARY KEY CLUSTERED \r\n");
                 sql.Append("(\r\n");
-                sql.Append(exp.Substring(0, exp.Length - 1) + "\r\n");
+                sql.Append(keyColumns.Substring(0, keyColumns.Length - 1) + "\r\n");
                 sql.Append(")WITH (IGNORE_DUP_KEY = OFF) ON [PRIMARY]\r\n");
                 sql_create.Append(sql.ToString());
             }
