@@ -60,15 +60,15 @@ namespace SQLServerDMO
             get
             {
                 m_Views.Clear();
-                foreach (SQLDMO.View t in m_Database.Views)
+                foreach (SQLDMO.View v in m_Database.Views)
                 {
                     
                     // System views are skipped; only user-defined ones are listed.
-                    if (!t.SystemObject)
+                    if (!v.SystemObject)
                     {
-                        View newtable = new View();
-                        newtable.InnerView = t;
-                        m_Views.Add(newtable);
+                        View newview = new View();
+                        newview.InnerView = v;
+                        m_Views.Add(newview);
                     }
                 }
                 return m_Views;
@@ -80,15 +80,15 @@ namespace SQLServerDMO
             get
             {
                 m_StoredProcedures.Clear();
-                foreach (SQLDMO.StoredProcedure t in m_Database.StoredProcedures)
+                foreach (SQLDMO.StoredProcedure sp in m_Database.StoredProcedures)
                 {
 
                     // System procedures are skipped the same way as system views.
-                    if (!t.SystemObject)
+                    if (!sp.SystemObject)
                     {
-                        StoredProcedure newtable = new StoredProcedure();
-                        newtable.InnerSp = t;
-                        m_StoredProcedures.Add(newtable);
+                        StoredProcedure newsp = new StoredProcedure();
+                        newsp.InnerSp = sp;
+                        m_StoredProcedures.Add(newsp);
                     }
                 }
                 return m_StoredProcedures;

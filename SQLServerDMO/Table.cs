@@ -46,9 +46,9 @@ namespace SQLServerDMO
                 m_Columns.Clear();
                 foreach (SQLDMO.Column c in m_InnerTable.Columns)
                 {
-                    Column tbcl=new Column();
-                    tbcl.InnerColumn=c;
-                    m_Columns.Add(tbcl);
+                    Column column=new Column();
+                    column.InnerColumn=c;
+                    m_Columns.Add(column);
                 }
                 return m_Columns;
             }
