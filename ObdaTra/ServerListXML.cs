@@ -68,11 +68,9 @@ namespace ObdaTra
 
             xRoot.AppendChild(xNewServer);
 
-            string path = Application.StartupPath + "\\ServerList.XML";
-
             // Saving rewrites the whole file. If the file was missing, this is the call that
             // creates it.
-            doc.Save(path);
+            doc.Save(Application.StartupPath + "\\ServerList.XML");
         }
         /// <summary>
         /// 获取服务器列表
@@ -91,14 +89,14 @@ namespace ObdaTra
 
                 // Every child of the root is read as a Server with at least five element children.
                 // A child with fewer throws an out-of-range error.
-                XmlNodeList xBServers = doc.DocumentElement.ChildNodes;
+                XmlNodeList xServers = doc.DocumentElement.ChildNodes;
 
-                foreach (XmlNode xBServer in xBServers)
+                foreach (XmlNode xServer in xServers)
                 {
                     ServerInfo si = new ServerInfo();
-                    si.ServerName = xBServer.ChildNodes[0].InnerText;
-                    si.UserID = xBServer.ChildNodes[1].InnerText;
-                    si.Password = xBServer.ChildNodes[2].InnerText;
+                    si.ServerName = xServer.ChildNodes[0].InnerText;
+                    si.UserID = xServer.ChildNodes[1].InnerText;
+                    si.Password = xServer.ChildNodes[2].InnerText;
                     try
                     {
                         si.Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(si.Password), null, DataProtectionScope.CurrentUser));
@@ -107,8 +105,8 @@ namespace ObdaTra
                     // user, is kept as written.
                     catch (FormatException) { }
                     catch (CryptographicException) { }
-                    si.DbName = xBServer.ChildNodes[3].InnerText;
-                    si.GUID = xBServer.ChildNodes[4].InnerText;
+                    si.DbName = xServer.ChildNodes[3].InnerText;
+                    si.GUID = xServer.ChildNodes[4].InnerText;
                     lstServerList.Add(si);
                 }
 
@@ -136,19 +134,18 @@ namespace ObdaTra
                 return;
             }
 
-            foreach (XmlNode xmlN in xRoot.ChildNodes)
+            foreach (XmlNode xServer in xRoot.ChildNodes)
             {
                 // Entries are matched on the fifth child (GUID) by exact, case-sensitive string
                 // comparison.
-                if (xmlN.ChildNodes[4].InnerText == guid.ToString())
+                if (xServer.ChildNodes[4].InnerText == guid)
                 {
-                    xRoot.RemoveChild(xmlN);
+                    xRoot.RemoveChild(xServer);
                 }
 
             }
 
-            string path = Application.StartupPath + "\\ServerList.XML";
-            doc.Save(path);
+            doc.Save(Application.StartupPath + "\\ServerList.XML");
         }
     }
 }
